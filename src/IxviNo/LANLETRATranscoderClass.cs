@@ -609,7 +609,7 @@ namespace IxviNo
             {
                 ret = _LANLETRATranscoder.CheckSupport("AC3Filter");
             }
-            else if (EncoderType == eEncodeCheck.eCheckAVIVO)
+            else if (EncoderType == eEncodeCheck.eCheckAvivo)
             {
                 ret = _LANLETRATranscoder.CheckSupport("AVIVOEncoder");
             }

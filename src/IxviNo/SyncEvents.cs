@@ -8,6 +8,18 @@ namespace IxviNo
     /// </summary>
     public class SyncEvents
     {
+        /// <summary>
+        /// The indexes of EventArray, as WaitHandle.WaitAny returns them.
+        /// </summary>
+        public enum WaitHandles
+        {
+            EXIT = 0,
+            NEWITEM,
+            PAUSE,
+            FINISH,
+            STOP,
+        };
+
         private EventWaitHandle _newItemEvent;
         private EventWaitHandle _pauseThreadEvent;
 

@@ -31,7 +31,7 @@ namespace IxviNo
         }
 
         /// <summary>
-        /// Claims the first eNew entry by switching it to eEncoding while still holding the lock,
+        /// Claims the first ePending entry by switching it to eEncoding while still holding the lock,
         /// so two callers can never claim the same entry. When nothing is pending it returns a
         /// freshly constructed Entry rather than null.
         /// </summary>
@@ -43,7 +43,7 @@ namespace IxviNo
             {
                 foreach (Entry entry in _wq)
                 {
-                    if (entry.Status == eStatusType.eNew)
+                    if (entry.Status == eStatusType.ePending)
                     {
                         // The status change has to happen inside the lock, or another caller could
                         // pick the same entry between the check and the change.
