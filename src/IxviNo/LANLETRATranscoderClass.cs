@@ -591,10 +591,10 @@ namespace IxviNo
             }
 
             /* don't start looping in the thread until you call Start explicitly, so just in case the thread is null check first */
-            if (_consumerThread != null)
+            if ((_consumerThread != null) && ((_consumerThread.ThreadState & ThreadState.Unstarted) != 0))
             {
-                // _consumerThread is created only once and a thread cannot be started twice, so a
-                // second QueueStartup call throws here.
+                // A thread can be started only once; a second QueueStartup call while the queue
+                // runs only signals the new items below.
                 _consumerThread.Start();
             }
 

@@ -23,7 +23,7 @@ namespace IxviNo.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_folder, "config"));
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             try
             {
