@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using FME.Common.Model;
 using FME.Common.Utility.Mediator;
@@ -8,14 +9,17 @@ namespace IxviNo.Example
     /// <summary>
     /// Plays the desktop front end: queues the files named on the command line, converts them and
     /// prints what the library reports.
-    /// Usage: IxviNo.Example.exe [-o OUTPUT_FOLDER] [DEVICE FORMAT QUALITY FILE...]
+    /// Usage: IxviNo.Example.exe [-o OUTPUT_FOLDER] [-sync] [DEVICE FORMAT QUALITY FILE...]
     /// for example: IxviNo.Example.exe Zune WMV Good a.avi b.avi
+    /// With -sync, each file converted is then copied to the attached player.
     /// </summary>
     class Program
     {
         static int Main(string[] args)
         {
             int next = 0;
+            bool sync = false;
+            List<string> queued = new List<string>();
             LANLETRATranscoderClass transcoder = new LANLETRATranscoderClass();
 
             Mediator.Instance.Register(MediatorTopic.StatusMessage, message =>
@@ -24,10 +28,20 @@ namespace IxviNo.Example
                 Console.WriteLine("[{0}] {1}: {2}", status.Category, status.Status, status.Message);
             });
 
-            if ((args.Length > next + 1) && (args[next] == "-o"))
+            for (; (args.Length > next) && args[next].StartsWith("-"); next++)
             {
-                transcoder.TranscodePath = args[next + 1];
-                next += 2;
+                if (args[next] == "-sync")
+                {
+                    sync = true;
+                }
+                else if ((args[next] == "-o") && (args.Length > next + 1))
+                {
+                    transcoder.TranscodePath = args[++next];
+                }
+                else
+                {
+                    return Usage();
+                }
             }
             Console.WriteLine("Output folder: {0}", transcoder.TranscodePath);
 
@@ -43,8 +57,7 @@ namespace IxviNo.Example
             {
                 if (args.Length < next + 4)
                 {
-                    Console.Error.WriteLine("Usage: IxviNo.Example.exe [-o OUTPUT_FOLDER] [DEVICE FORMAT QUALITY FILE...]");
-                    return 2;
+                    return Usage();
                 }
                 eDeviceType device = (eDeviceType)Enum.Parse(typeof(eDeviceType), "e" + args[next], true);
                 eFormatType format = (eFormatType)Enum.Parse(typeof(eFormatType), "e" + args[next + 1], true);
@@ -53,6 +66,7 @@ namespace IxviNo.Example
                 {
                     string id = transcoder.QueueFile(args[i], System.IO.Path.GetFileName(args[i]), device, format, quality, eConvertFlagsType.eNeverSync);
                     Console.WriteLine("Queued {0}: {1}", id, args[i]);
+                    queued.Add(id);
                 }
             }
 
@@ -71,8 +85,49 @@ namespace IxviNo.Example
             } while (Busy(transcoder));
 
             PrintItems(transcoder);
+
+            if (sync)
+            {
+                foreach (string id in queued)
+                {
+                    if (transcoder.get_QueueStatus(id) == eStatusType.eComplete)
+                    {
+                        SyncItem(transcoder, id);
+                    }
+                }
+            }
+
             transcoder.QueueShutdown();
             return 0;
+        }
+
+        static int Usage()
+        {
+            Console.Error.WriteLine("Usage: IxviNo.Example.exe [-o OUTPUT_FOLDER] [-sync] [DEVICE FORMAT QUALITY FILE...]");
+            return 2;
+        }
+
+        /// <summary>
+        /// Syncs one item and waits, a minute at the most, until its sync has ended.
+        /// </summary>
+        static void SyncItem(LANLETRATranscoderClass transcoder, string id)
+        {
+            DateTime deadline = DateTime.Now.AddMinutes(1);
+            eSyncStatusType status;
+
+            transcoder.SyncQueueItem(id);
+            while ((((status = transcoder.get_SyncStatus(id)) == eSyncStatusType.eSyncNone) || (status == eSyncStatusType.eSyncSyncing))
+                && (DateTime.Now < deadline))
+            {
+                Thread.Sleep(200);
+                string syncing;
+                int percent = transcoder.SyncProgress(out syncing);
+                if (syncing != null)
+                {
+                    Console.WriteLine("Sync progress {0}: {1}%", syncing, percent);
+                }
+            }
+            Console.WriteLine("Sync {0}: {1}", id, status);
         }
 
         static bool Busy(LANLETRATranscoderClass transcoder)

@@ -66,15 +66,16 @@ namespace IxviNo
 
         public void ThreadRun()
         {
-            try {
-                bool running = true;
+            bool running = true;
 
-                // running is never cleared, so the loop ends only through an exception.
-                while (running == true)
-                {   
-                    // Blocks until signalled, and each signal syncs one file.
-                    _syncEvents.SyncStartEvent.WaitOne();       
+            // running is never cleared, so the loop ends only when the thread is aborted.
+            while (running == true)
+            {   
+                // Blocks until signalled, and each signal syncs one file.
+                _syncEvents.SyncStartEvent.WaitOne();       
 
+                try
+                {
                     ArrayList DriveLetters = new ArrayList();
 
                     //all video files go into this directory on GPS, this way it doesn't need a FW upgrade
@@ -170,13 +171,15 @@ namespace IxviNo
                             _wq.SetSyncStatus(_guidID, eSyncStatusType.eSyncComplete);
                         }
 
-                }   // end Running thread
-
-            } catch (Exception ex) {
-                // Any exception, including indexing an empty drive list when no matching device is
-                // attached, ends the thread.
-                Console.WriteLine("{0}", ex.ToString()); 
-            }
+                }
+                catch (Exception ex)
+                {
+                    // Any exception, including indexing an empty drive list when no matching device
+                    // is attached, fails this sync only; the thread then waits for the next one.
+                    Console.WriteLine("{0}", ex.ToString()); 
+                    _wq.SetSyncStatus(_guidID, eSyncStatusType.eSyncError);
+                }
+            }   // end Running thread
 
             Console.WriteLine("Sync Terminated");
         }
