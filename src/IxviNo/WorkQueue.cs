@@ -374,6 +374,8 @@ namespace IxviNo
             // The queue file sits in the same per-user folder as the roaming-and-local user config
             // file, so each user keeps a separate queue.
             string PathToXML = Path.Combine(Path.GetDirectoryName(config.FilePath), "Queue.xml");
+            // The folder does not exist until something is saved there.
+            Directory.CreateDirectory(Path.GetDirectoryName(PathToXML));
 
             // The file is written as UTF-16. The reader detects this from the byte order mark.
             XmlTextWriter textWriter = new XmlTextWriter(PathToXML, Encoding.Unicode);

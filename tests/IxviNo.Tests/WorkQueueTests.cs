@@ -30,5 +30,32 @@ namespace IxviNo.Tests
             Assert.Equal(1, wq.Count);
             Assert.Equal(second, wq.get_QueueItemID(0));
         }
+
+        [Fact]
+        public void TheQueueIsWrittenIntoANewFolderAndReadBackByTheNextQueue()
+        {
+            SyncEvents events = new SyncEvents();
+            WorkQueue wq = new WorkQueue(events);
+            string first = wq.QueueFile("a.avi", "A", eDeviceType.eZune, eFormatType.eWMV, eQualityGroup.eQualityGood, eConvertFlagsType.eNeverSync);
+            string second = wq.QueueFile("b.avi", "B", eDeviceType.ePSP, eFormatType.eMPEG4, eQualityGroup.eQualityBest, eConvertFlagsType.eNeverSync);
+            wq.GetPending().OutFileName = @"out\Zune\a_good.wmv";
+            wq.SetStatus(first, eStatusType.eComplete);
+            wq.SetFileSize(first, 12345);
+            wq.GetPending();
+
+            wq.WriteWorkQueueToXML();
+            WorkQueue next = new WorkQueue(events);
+
+            Assert.Equal(2, next.Count);
+            Assert.Equal(first, next.get_QueueItemID(0));
+            Assert.Equal(second, next.get_QueueItemID(1));
+            Assert.Equal("a.avi", next.get_QueueFileName(first));
+            Assert.Equal(@"out\Zune\a_good.wmv", next.get_QueueConvertedFileName(first));
+            Assert.Equal(eStatusType.eComplete, next.get_QueueStatus(first));
+            Assert.Equal(12345, next.get_QueueFileSize(first));
+            Assert.Equal("b.avi", next.get_QueueFileName(second));
+            Assert.Equal(eStatusType.ePending, next.get_QueueStatus(second));
+            Assert.Equal(eDeviceType.ePSP, next.get_QueueDeviceType(second));
+        }
     }
 }
