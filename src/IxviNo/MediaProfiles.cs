@@ -233,7 +233,8 @@ namespace IxviNo
             try
             {
                 // read the XML
-                // The base directory need not end with a separator; in an AppDomain made by Mono's test host it does not.
+                // The base directory need not end with a separator: in an AppDomain made by
+                // Mono's test host it does not.
                 XmlTextReader textReader = new XmlTextReader(System.IO.Path.Combine(currentPath, "MediaProfiles.xml"));
                 // With no resolver, external entities and DTDs named in the file are not fetched.
                 textReader.XmlResolver = null;
