@@ -45,7 +45,7 @@ namespace IxviNo.Tests
         [Fact]
         public void StopLeavesTheCurrentItemStoppedAndGoesOnWithTheNext()
         {
-            string longer = Queue(MakeVideo("long.avi", 30), eDeviceType.eiPodiPhone, eFormatType.eAVC, eQualityGroup.eQualityBest);
+            string longer = Queue(MakeVideo("long.avi", 120), eDeviceType.eiPodiPhone, eFormatType.eAVC, eQualityGroup.eQualityBest);
             string next = Queue(MakeVideo("next.avi", 1), eDeviceType.eZune, eFormatType.eWMV, eQualityGroup.eQualityGood);
 
             QueueStartup();
@@ -56,7 +56,7 @@ namespace IxviNo.Tests
             Assert.Equal(eStatusType.eStopped, WaitForEnd(longer));
             Assert.Equal(eStatusType.eComplete, WaitForEnd(next));
             string duration = Run("ffprobe", "-v error -show_entries format=duration -of csv=p=0 \"" + Path.Combine(_outFolder, "iPod_iPhone", "long_best.mp4") + "\"");
-            Assert.True(double.Parse(duration, System.Globalization.CultureInfo.InvariantCulture) < 25, duration);
+            Assert.True(double.Parse(duration, System.Globalization.CultureInfo.InvariantCulture) < 60, duration);
         }
 
         [Fact]
