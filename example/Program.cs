@@ -73,13 +73,15 @@ namespace IxviNo.Example
             transcoder.QueueStartup();
             // Polled as a front end's timer would; the size of a converted file is recorded
             // just after its status changes.
+            string progress = null;
             do
             {
-                Thread.Sleep(1000);
+                Thread.Sleep(250);
                 string id;
                 int percent = transcoder.QueueEncodeProgress(out id);
-                if (id != null)
+                if ((id != null) && (progress != id + percent))
                 {
+                    progress = id + percent;
                     Console.WriteLine("Progress {0}: {1}%", id, percent);
                 }
             } while (Busy(transcoder));
