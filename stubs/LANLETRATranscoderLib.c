@@ -223,6 +223,18 @@ static int RunToEnd(char *const argv[], char *out, size_t size)
     return WIFEXITED(status) ? WEXITSTATUS(status) : -1;
 }
 
+/* adds "option value" to argv; a zero leaves the value as ffmpeg chooses it */
+static int AddOption(char *argv[], int argc, const char *option, const char *format, uint32_t value, char *text, size_t size)
+{
+    if (value != 0)
+    {
+        snprintf(text, size, format, value);
+        argv[argc++] = (char *)option;
+        argv[argc++] = text;
+    }
+    return argc;
+}
+
 /* reads ffmpeg's progress lines until it ends, then reaps it */
 static void *ReadProgress(void *arg)
 {
@@ -377,34 +389,14 @@ int LANLETRATranscoderStartSession(void *handle, int wait)
         argv[argc++] = "-s";
         argv[argc++] = size;
     }
-    if (t->config.uiVFrameRate100 != 0)
-    {
-        snprintf(rate, sizeof(rate), "%u/100", t->config.uiVFrameRate100);
-        argv[argc++] = "-r";
-        argv[argc++] = rate;
-    }
+    argc = AddOption(argv, argc, "-r", "%u/100", t->config.uiVFrameRate100, rate, sizeof(rate));
     argv[argc++] = "-c:v";
     argv[argc++] = (char *)profiles[t->profile].videoCodec;
-    if (t->config.uiVTargetBitrate != 0)
-    {
-        snprintf(videoBitrate, sizeof(videoBitrate), "%u", t->config.uiVTargetBitrate);
-        argv[argc++] = "-b:v";
-        argv[argc++] = videoBitrate;
-    }
+    argc = AddOption(argv, argc, "-b:v", "%u", t->config.uiVTargetBitrate, videoBitrate, sizeof(videoBitrate));
     argv[argc++] = "-c:a";
     argv[argc++] = (char *)profiles[t->profile].audioCodec;
-    if (t->config.uiATargetBitrate != 0)
-    {
-        snprintf(audioBitrate, sizeof(audioBitrate), "%u", t->config.uiATargetBitrate);
-        argv[argc++] = "-b:a";
-        argv[argc++] = audioBitrate;
-    }
-    if (t->config.uiAChannels != 0)
-    {
-        snprintf(channels, sizeof(channels), "%u", t->config.uiAChannels);
-        argv[argc++] = "-ac";
-        argv[argc++] = channels;
-    }
+    argc = AddOption(argv, argc, "-b:a", "%u", t->config.uiATargetBitrate, audioBitrate, sizeof(audioBitrate));
+    argc = AddOption(argv, argc, "-ac", "%u", t->config.uiAChannels, channels, sizeof(channels));
     argv[argc++] = "-progress";
     argv[argc++] = "pipe:1";
     argv[argc++] = "-f";
