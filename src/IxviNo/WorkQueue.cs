@@ -499,8 +499,9 @@ namespace IxviNo
                             {
                                 // Child elements are matched by name, so their order in the file
                                 // does not matter. A child that is absent leaves that field at the
-                                // Entry constructor's default.
-                                switch (textReader.Name)
+                                // Entry constructor's default. Only a start tag is matched: a value
+                                // that does not parse leaves the reader on its end tag.
+                                switch ((textReader.NodeType == XmlNodeType.Element) ? textReader.Name : string.Empty)
                                 {
                                     case "GUID":
                                         // Each ReadElementContentAs call consumes the whole
@@ -551,12 +552,20 @@ namespace IxviNo
                                     case "Flags":
                                         entry.Flags = (eConvertFlagsType)textReader.ReadElementContentAsInt();
                                         break;
+
+                                    default:
+                                        // White space, comments, end tags and unknown children are
+                                        // stepped over, so the loop reaches the Item end tag.
+                                        textReader.Skip();
+                                        break;
                                 }
                             }
-                            catch (Exception ex)
+                            catch (Exception ex) when (textReader.ReadState != ReadState.Error)
                             {
                                 // A child whose content does not parse is logged. The entry is
-                                // still added with that field left at its default.
+                                // still added with that field left at its default. A file that is
+                                // not well-formed is not caught here: as in the outer Read, its
+                                // error goes out to the caller.
                                 Console.WriteLine("Error reading xml nodes\n" + ex.ToString());
                             }
                         }

@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace IxviNo.Tests
@@ -56,6 +60,29 @@ namespace IxviNo.Tests
             Assert.Equal("b.avi", next.get_QueueFileName(second));
             Assert.Equal(eStatusType.ePending, next.get_QueueStatus(second));
             Assert.Equal(eDeviceType.ePSP, next.get_QueueDeviceType(second));
+        }
+
+        [Fact]
+        public void ASavedQueueWithWhiteSpaceAnUnknownChildAndABadValueIsReadBack()
+        {
+            SyncEvents events = new SyncEvents();
+            WorkQueue wq = new WorkQueue(events);
+            string first = wq.QueueFile("a.avi", "A", eDeviceType.eZune, eFormatType.eWMV, eQualityGroup.eQualityGood, eConvertFlagsType.eNeverSync);
+            string second = wq.QueueFile("b.avi", "B", eDeviceType.ePSP, eFormatType.eMPEG4, eQualityGroup.eQualityBest, eConvertFlagsType.eNeverSync);
+            wq.SetFileSize(first, 12345);
+            wq.WriteWorkQueueToXML();
+            string file = Directory.GetFiles(_folder, "Queue.xml", SearchOption.AllDirectories)[0];
+            string xml = File.ReadAllText(file).Replace("<FileSize>12345</FileSize>", "<Extra>1</Extra><FileSize>none</FileSize>");
+            File.WriteAllText(file, xml.Replace("><", ">\n  <"), Encoding.Unicode);
+
+            Task<WorkQueue> read = Task.Run(() => new WorkQueue(events));
+
+            Assert.True(read.Wait(TimeSpan.FromSeconds(30)), "the saved queue was not read to its end");
+            Assert.Equal(2, read.Result.Count);
+            Assert.Equal(second, read.Result.get_QueueItemID(1));
+            Assert.Equal(0, read.Result.get_QueueFileSize(first));
+            Assert.Equal(eDeviceType.eZune, read.Result.get_QueueDeviceType(first));
+            Assert.Equal(eDeviceType.ePSP, read.Result.get_QueueDeviceType(second));
         }
     }
 }
