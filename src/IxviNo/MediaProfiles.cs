@@ -229,13 +229,14 @@ namespace IxviNo
 
             // current path
             string currentPath = System.AppDomain.CurrentDomain.BaseDirectory;
+            XmlTextReader textReader = null;
 
             try
             {
                 // read the XML
                 // The base directory need not end with a separator: in an AppDomain made by
                 // Mono's test host it does not.
-                XmlTextReader textReader = new XmlTextReader(System.IO.Path.Combine(currentPath, "MediaProfiles.xml"));
+                textReader = new XmlTextReader(System.IO.Path.Combine(currentPath, "MediaProfiles.xml"));
                 // With no resolver, external entities and DTDs named in the file are not fetched.
                 textReader.XmlResolver = null;
                 // Read until end
@@ -643,6 +644,14 @@ namespace IxviNo
 				// This is reached only if every Add above succeeded. A duplicate key makes Add
 				// throw out of this handler.
 				profileTablePopulated = true;
+            }
+            finally
+            {
+                // The file is closed whether it was read to its end or failed part way.
+                if (textReader != null)
+                {
+                    textReader.Close();
+                }
             }
         }
 

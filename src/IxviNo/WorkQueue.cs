@@ -482,106 +482,113 @@ namespace IxviNo
                 textReader.DtdProcessing = DtdProcessing.Ignore;
                 textReader.XmlResolver = null;
 
-                while (textReader.Read())
+                try
                 {
-                    XmlNodeType nType = textReader.NodeType;
-
-                    if ((nType == XmlNodeType.Element) && (string.Compare(textReader.Name, "Item") == 0))
+                    while (textReader.Read())
                     {
-                        // Steps off the Item start tag onto its first child, so the inner loop
-                        // runs until the matching Item end tag.
-                        textReader.Read();
-                        Entry entry =  new Entry();
+                        XmlNodeType nType = textReader.NodeType;
 
-                        while (string.Compare(textReader.Name, "Item") != 0)
+                        if ((nType == XmlNodeType.Element) && (string.Compare(textReader.Name, "Item") == 0))
                         {
-                            try
+                            // Steps off the Item start tag onto its first child, so the inner loop
+                            // runs until the matching Item end tag.
+                            textReader.Read();
+                            Entry entry =  new Entry();
+
+                            while (string.Compare(textReader.Name, "Item") != 0)
                             {
-                                // Child elements are matched by name, so their order in the file
-                                // does not matter. A child that is absent leaves that field at the
-                                // Entry constructor's default. Only a start tag is matched: a value
-                                // that does not parse leaves the reader on its end tag.
-                                switch ((textReader.NodeType == XmlNodeType.Element) ? textReader.Name : string.Empty)
+                                try
                                 {
-                                    case "GUID":
-                                        // Each ReadElementContentAs call consumes the whole
-                                        // element and leaves the reader on the next node.
-                                        entry.MGuid = new Guid(textReader.ReadElementContentAsString());
-                                        break;
+                                    // Child elements are matched by name, so their order in the file
+                                    // does not matter. A child that is absent leaves that field at the
+                                    // Entry constructor's default. Only a start tag is matched: a value
+                                    // that does not parse leaves the reader on its end tag.
+                                    switch ((textReader.NodeType == XmlNodeType.Element) ? textReader.Name : string.Empty)
+                                    {
+                                        case "GUID":
+                                            // Each ReadElementContentAs call consumes the whole
+                                            // element and leaves the reader on the next node.
+                                            entry.MGuid = new Guid(textReader.ReadElementContentAsString());
+                                            break;
 
-                                    case "FileName":
-                                        entry.FileName = textReader.ReadElementContentAsString();
-                                        break;
+                                        case "FileName":
+                                            entry.FileName = textReader.ReadElementContentAsString();
+                                            break;
 
-                                    case "MediaName":
-                                        entry.MediaName = textReader.ReadElementContentAsString();
-                                        break;
+                                        case "MediaName":
+                                            entry.MediaName = textReader.ReadElementContentAsString();
+                                            break;
 
-                                    case "FileSize":
-                                        entry.FileSize = textReader.ReadElementContentAsLong();
-                                        break;
+                                        case "FileSize":
+                                            entry.FileSize = textReader.ReadElementContentAsLong();
+                                            break;
 
-                                    case "DeviceType":
-                                        entry.DeviceType = (eDeviceType)textReader.ReadElementContentAsInt();
-                                        break;
+                                        case "DeviceType":
+                                            entry.DeviceType = (eDeviceType)textReader.ReadElementContentAsInt();
+                                            break;
 
-                                    case "DateAndTime":
-                                        entry.DateAndTime = textReader.ReadElementContentAsDateTime();
-                                        break;
+                                        case "DateAndTime":
+                                            entry.DateAndTime = textReader.ReadElementContentAsDateTime();
+                                            break;
 
-                                    case "Format":
-                                        entry.FormatType = (eFormatType)textReader.ReadElementContentAsInt();
-                                        break;
+                                        case "Format":
+                                            entry.FormatType = (eFormatType)textReader.ReadElementContentAsInt();
+                                            break;
 
-                                    case "OutFileName":
-                                        entry.OutFileName = textReader.ReadElementContentAsString();
-                                        break;
+                                        case "OutFileName":
+                                            entry.OutFileName = textReader.ReadElementContentAsString();
+                                            break;
 
-                                    case "Quality":
-                                        entry.Quality = (eQualityGroup)textReader.ReadElementContentAsInt();
-                                        break;
+                                        case "Quality":
+                                            entry.Quality = (eQualityGroup)textReader.ReadElementContentAsInt();
+                                            break;
 
-                                    case "Status":
-                                        entry.Status = (eStatusType)textReader.ReadElementContentAsInt();
-                                        break;
+                                        case "Status":
+                                            entry.Status = (eStatusType)textReader.ReadElementContentAsInt();
+                                            break;
 
-                                    case "Sync":
-                                        entry.Sync = (eSyncStatusType)textReader.ReadElementContentAsInt();
-                                        break;
+                                        case "Sync":
+                                            entry.Sync = (eSyncStatusType)textReader.ReadElementContentAsInt();
+                                            break;
 
-                                    case "Flags":
-                                        entry.Flags = (eConvertFlagsType)textReader.ReadElementContentAsInt();
-                                        break;
+                                        case "Flags":
+                                            entry.Flags = (eConvertFlagsType)textReader.ReadElementContentAsInt();
+                                            break;
 
-                                    default:
-                                        // White space, comments, end tags and unknown children are
-                                        // stepped over, so the loop reaches the Item end tag.
-                                        textReader.Skip();
-                                        break;
+                                        default:
+                                            // White space, comments, end tags and unknown children are
+                                            // stepped over, so the loop reaches the Item end tag.
+                                            textReader.Skip();
+                                            break;
+                                    }
+                                }
+                                catch (Exception ex) when (textReader.ReadState != ReadState.Error)
+                                {
+                                    // A child whose content does not parse is logged. The entry is
+                                    // still added with that field left at its default. A file that is
+                                    // not well-formed is not caught here: as in the outer Read, its
+                                    // error goes out to the caller.
+                                    Console.WriteLine("Error reading xml nodes\n" + ex.ToString());
                                 }
                             }
-                            catch (Exception ex) when (textReader.ReadState != ReadState.Error)
+                            try
                             {
-                                // A child whose content does not parse is logged. The entry is
-                                // still added with that field left at its default. A file that is
-                                // not well-formed is not caught here: as in the outer Read, its
-                                // error goes out to the caller.
-                                Console.WriteLine("Error reading xml nodes\n" + ex.ToString());
+                               // Entries are appended in file order, which matches the order they were
+                               // written in, so the saved queue order is kept.
+                               _wq.AddLast(entry);
                             }
-                        }
-                        try
-                        {
-                           // Entries are appended in file order, which matches the order they were
-                           // written in, so the saved queue order is kept.
-                           _wq.AddLast(entry);
-                        }
-                        catch (Exception ex)
-                        {
-                            Console.WriteLine("Error adding video item to work queue\n" + ex.ToString());
+                            catch (Exception ex)
+                            {
+                                Console.WriteLine("Error adding video item to work queue\n" + ex.ToString());
+                            }
                         }
                     }
                 }
-                textReader.Close();
+                finally
+                {
+                    // The file is closed whether it was read to its end or was not well-formed.
+                    textReader.Close();
+                }
             }
         }
     }
