@@ -345,6 +345,10 @@ namespace IxviNo
             }
             catch(Exception)
             {
+                // The defaults replace whatever profiles the file gave before it failed, so their
+                // keys cannot clash with those.
+                profileTable.Clear();
+
                 /* Device:Wmp Device ,Quality: Quality_Good */
                 MediaProfiles mediaProfilesForWmp = new MediaProfiles();
                 // The stored key comes from DeviceType and QualityCategory, not from the variable
@@ -641,8 +645,7 @@ namespace IxviNo
 
                 key = mediaProfilesForTVArchiveGood.DeviceType + "," + mediaProfilesForTVArchiveGood.QualityCategory;
                 profileTable.Add(key,mediaProfilesForTVArchiveGood);
-				// This is reached only if every Add above succeeded. A duplicate key makes Add
-				// throw out of this handler.
+				// This is reached only if every Add above succeeded.
 				profileTablePopulated = true;
             }
             finally

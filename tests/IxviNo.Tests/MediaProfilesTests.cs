@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -17,6 +18,28 @@ namespace IxviNo.Tests
             Assert.Equal(eStatusType.eComplete, WaitForEnd(gigabeat));
             Assert.Equal("320x240", FrameSize(Path.Combine(_outFolder, "PocketPC", "a_good.wmv")));
             Assert.Equal("320x240", FrameSize(Path.Combine(_outFolder, "GigaBeat", "b_best.wmv")));
+        }
+
+        [Fact]
+        public void AFileThatBreaksOffAfterAProfileGivesTheBuiltInProfilesInstead()
+        {
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MediaProfiles.xml");
+            string shipped = File.ReadAllText(file);
+            File.WriteAllText(file, "<MediaProfiles>\n<Profile>\n<DeviceType>3</DeviceType>\n<QualityCategory>25</QualityCategory>\n"
+                + "<VideoResolutionX>176</VideoResolutionX>\n<VideoResolutionY>144</VideoResolutionY>\n</Profile>\n<Profile");
+            try
+            {
+                string zune = Queue(MakeVideo("a.avi", 1), eDeviceType.eZune, eFormatType.eWMV, eQualityGroup.eQualityGood);
+
+                QueueStartup();
+
+                Assert.Equal(eStatusType.eComplete, WaitForEnd(zune));
+                Assert.Equal("480x272", FrameSize(Path.Combine(_outFolder, "Zune", "a_good.wmv")));
+            }
+            finally
+            {
+                File.WriteAllText(file, shipped);
+            }
         }
     }
 }
