@@ -161,7 +161,9 @@ namespace IxviNo
                 {
                     MediaProfiles profile = new MediaProfiles();
 
-                    profile = MediaProfiles.QueryProfileTable((int)_queueEntry.DeviceType, (int)_queueEntry.Quality);
+                    // A device or quality that the table lacks (the built-in table has no PocketPC)
+                    // keeps the default profile made above.
+                    profile = MediaProfiles.QueryProfileTable((int)_queueEntry.DeviceType, (int)_queueEntry.Quality) ?? profile;
 
                     config.uiVProfile = profile.VideoProfile;
                     config.uiVWidth = profile.VideoResolutionX;

@@ -21,7 +21,7 @@ namespace IxviNo.Tests
         }
 
         [Fact]
-        public void AFileThatBreaksOffAfterAProfileGivesTheBuiltInProfilesInstead()
+        public void AFileThatBreaksOffGivesTheBuiltInProfilesAndADeviceTheyLackTheDefaultProfile()
         {
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MediaProfiles.xml");
             string shipped = File.ReadAllText(file);
@@ -30,11 +30,14 @@ namespace IxviNo.Tests
             try
             {
                 string zune = Queue(MakeVideo("a.avi", 1), eDeviceType.eZune, eFormatType.eWMV, eQualityGroup.eQualityGood);
+                string pocketPC = Queue(MakeVideo("b.avi", 1), eDeviceType.ePocketPC, eFormatType.eWMV, eQualityGroup.eQualityGood);
 
                 QueueStartup();
 
                 Assert.Equal(eStatusType.eComplete, WaitForEnd(zune));
+                Assert.Equal(eStatusType.eComplete, WaitForEnd(pocketPC));
                 Assert.Equal("480x272", FrameSize(Path.Combine(_outFolder, "Zune", "a_good.wmv")));
+                Assert.Equal("320x240", FrameSize(Path.Combine(_outFolder, "PocketPC", "b_good.wmv")));
             }
             finally
             {
