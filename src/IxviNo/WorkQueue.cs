@@ -389,7 +389,13 @@ namespace IxviNo
 
                 if (_wq != null)
                 {
-                    foreach (Entry item in _wq)
+                    // The entries are copied under the lock, so other threads may queue and
+                    // dequeue while they are written.
+                    Entry[] items;
+                    lock (((System.Collections.ICollection)_wq).SyncRoot)
+                        items = _wq.ToArray();
+
+                    foreach (Entry item in items)
                     {
                         textWriter.WriteStartElement("Item");
                         // The id attribute is only a position in this write. The reader ignores

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -83,6 +84,38 @@ namespace IxviNo.Tests
             Assert.Equal(0, read.Result.get_QueueFileSize(first));
             Assert.Equal(eDeviceType.eZune, read.Result.get_QueueDeviceType(first));
             Assert.Equal(eDeviceType.ePSP, read.Result.get_QueueDeviceType(second));
+        }
+
+        [Fact]
+        public void TheQueueIsWrittenWhileAnotherThreadQueuesAndDequeues()
+        {
+            WorkQueue wq = new WorkQueue(new SyncEvents());
+            for (int i = 0; i < 1000; i++)
+            {
+                wq.QueueFile(i + ".avi", "A", eDeviceType.eZune, eFormatType.eWMV, eQualityGroup.eQualityGood, eConvertFlagsType.eNeverSync);
+            }
+            ManualResetEvent stop = new ManualResetEvent(false);
+            Thread queueing = new Thread(() =>
+            {
+                while (!stop.WaitOne(0))
+                {
+                    wq.DequeueFile(wq.QueueFile("b.avi", "B", eDeviceType.ePSP, eFormatType.eMPEG4, eQualityGroup.eQualityBest, eConvertFlagsType.eNeverSync));
+                }
+            });
+            queueing.Start();
+
+            try
+            {
+                for (int i = 0; i < 20; i++)
+                {
+                    wq.WriteWorkQueueToXML();
+                }
+            }
+            finally
+            {
+                stop.Set();
+                queueing.Join();
+            }
         }
     }
 }
