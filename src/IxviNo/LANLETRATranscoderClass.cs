@@ -641,7 +641,11 @@ namespace IxviNo
         {
             _syncEvents.ExitThreadEvent.Set();
             /* this will block until the consumer thread has exited.  Meaning it can be killed in the middle of converting a video */
-            _consumerThread.Join();
+            // Before the first QueueStartup there is no consumer thread to wait for.
+            if (_consumerThread != null)
+            {
+                _consumerThread.Join();
+            }
         }
 
         public int QueueItemCount()

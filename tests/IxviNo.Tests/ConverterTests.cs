@@ -104,8 +104,9 @@ namespace IxviNo.Tests
         }
 
         [Fact]
-        public void QueueShutdownReturns()
+        public void QueueShutdownReturnsBeforeAndAfterQueueStartup()
         {
+            _transcoder.QueueShutdown();
             _transcoder.QueueStartup();
             Thread shutdown = new Thread(_transcoder.QueueShutdown);
             shutdown.Start();
