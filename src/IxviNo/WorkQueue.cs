@@ -176,13 +176,17 @@ namespace IxviNo
             return ID;
         }
 
+        /// <summary>
+        /// This getter and the ones below read an ID that is not in the queue, dequeued or never
+        /// queued, as a new Entry: eUnknown, a null name, size 0.
+        /// </summary>
         public eStatusType get_QueueStatus(string ID)
         {
             Guid guid = new Guid(ID);
             eStatusType Status;
 
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                Status = _wq.FirstOrDefault(entry => entry.MGuid == guid).Status;
+                Status = (_wq.FirstOrDefault(entry => entry.MGuid == guid) ?? new Entry()).Status;
 
             return Status;
         }
@@ -233,7 +237,7 @@ namespace IxviNo
             DateTime Time;
 
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                Time = _wq.FirstOrDefault(entry => entry.MGuid == guid).DateAndTime;
+                Time = (_wq.FirstOrDefault(entry => entry.MGuid == guid) ?? new Entry()).DateAndTime;
 
             return Time;
         }
@@ -244,7 +248,7 @@ namespace IxviNo
             long size;
 
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                size = _wq.FirstOrDefault(entry => entry.MGuid == guid).FileSize;
+                size = (_wq.FirstOrDefault(entry => entry.MGuid == guid) ?? new Entry()).FileSize;
 
             return size;
         }
@@ -255,7 +259,7 @@ namespace IxviNo
             string name;
 
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                name = _wq.FirstOrDefault(entry => entry.MGuid == guid).FileName;
+                name = (_wq.FirstOrDefault(entry => entry.MGuid == guid) ?? new Entry()).FileName;
 
             return name;
         }
@@ -266,7 +270,7 @@ namespace IxviNo
             eQualityGroup Quality;
 
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                Quality = _wq.FirstOrDefault(entry => entry.MGuid == guid).Quality;
+                Quality = (_wq.FirstOrDefault(entry => entry.MGuid == guid) ?? new Entry()).Quality;
 
             return Quality;
         }
@@ -277,7 +281,7 @@ namespace IxviNo
             eDeviceType DeviceType;
 
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                DeviceType = _wq.FirstOrDefault(entry => entry.MGuid == guid).DeviceType;
+                DeviceType = (_wq.FirstOrDefault(entry => entry.MGuid == guid) ?? new Entry()).DeviceType;
 
             return DeviceType;
         }
@@ -288,7 +292,7 @@ namespace IxviNo
             eFormatType FormatType;
 
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                FormatType = _wq.FirstOrDefault(entry => entry.MGuid == guid).FormatType;
+                FormatType = (_wq.FirstOrDefault(entry => entry.MGuid == guid) ?? new Entry()).FormatType;
 
             return FormatType;
         }
@@ -299,7 +303,7 @@ namespace IxviNo
             string strConvertedFileName;
 
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                strConvertedFileName = _wq.FirstOrDefault(entry => entry.MGuid == guid).OutFileName;
+                strConvertedFileName = (_wq.FirstOrDefault(entry => entry.MGuid == guid) ?? new Entry()).OutFileName;
 
             return strConvertedFileName;
         }
@@ -363,7 +367,7 @@ namespace IxviNo
             Guid guid = new Guid(ID);
             Entry entry;
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                entry = _wq.FirstOrDefault(en => en.MGuid == guid);
+                entry = _wq.FirstOrDefault(en => en.MGuid == guid) ?? new Entry();
 
             return entry.Sync;
         }

@@ -34,6 +34,9 @@ namespace IxviNo.Tests
             wq.DequeueFile(first);
             Assert.Equal(1, wq.Count);
             Assert.Equal(second, wq.get_QueueItemID(0));
+            Assert.Equal(eStatusType.eUnknown, wq.get_QueueStatus(first));
+            Assert.Null(wq.get_QueueConvertedFileName(first));
+            Assert.Equal(eSyncStatusType.eUnknown, wq.GetSyncStatus(first));
         }
 
         [Fact]
