@@ -71,7 +71,7 @@ namespace LANLETRATranscoderWrapper
 
     /// <summary>
     /// Raw entry points of LANLETRATranscoderLib.dll. Each one returns the native error code as an int,
-    /// and the wrapper passes it straight through without checking it.
+    /// and the wrapper passes it straight through without checking it, but for Create's.
     /// </summary>
     class LANLETRATranscoder_Wrapper
     {
@@ -125,9 +125,14 @@ namespace LANLETRATranscoderWrapper
 
         public LANLETRATranscoder()
         {        
-            // The result code is not checked. If creation fails, the handle may be left as
-            // IntPtr.Zero and later calls pass that zero handle on.
-            LANLETRATranscoder_Wrapper.LANLETRATranscoderCreate(out m_transcoder);
+            // A transcoder that could not be created is not handed out, so no later call passes
+            // on a handle it does not have, and the finalizer does not destroy it.
+            int ret = LANLETRATranscoder_Wrapper.LANLETRATranscoderCreate(out m_transcoder);
+            if (ret != 0)
+            {
+                GC.SuppressFinalize(this);
+                throw new ExternalException("LANLETRATranscoderCreate failed", ret);
+            }
         }
 
         ~LANLETRATranscoder()
