@@ -542,13 +542,15 @@ namespace IxviNo
                 _consumer = null;
                 _consumerThread = null;
 
-                // The default output path is computed once here. If the constructor throws, the
-                // exception is swallowed and the instance is left partly built.
+                // The default output path is computed once here.
                 _transcodePath = GetKnownFolderPath(new Guid("18989B1D-99B5-455B-841C-AB7C74E4DDFC"));
                 _transcodePath += @"\LANLETRAConvertedVideos";
             }
             catch (Exception)
             {
+                // A part that cannot be made, such as the native transcoder, fails the
+                // construction, rather than leaving an instance whose calls all fail.
+                throw;
             }
         }
 
