@@ -252,11 +252,10 @@ namespace IxviNo
                                 System.Console.WriteLine("CurrPos: {0}, EndPos: {1}, Progress: {2} percent", (uint)progress.uiCurrentPos, (uint)progress.uiEndPos, percentComplete);
                             }
                         } while (progress.bBusy);
-
-                        // Shutdown runs only after StartSession succeeded; a session that opened
-                        // but failed to start is not shut down here.
-                        _LANLETRATranscoder.Shutdown();
                     }
+
+                    // The opened session is shut down whether or not it started.
+                    _LANLETRATranscoder.Shutdown();
                 }
 
                 // Error if failure occured
