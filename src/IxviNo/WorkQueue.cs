@@ -387,91 +387,98 @@ namespace IxviNo
 
             if (textWriter != null)
             {
-                // Write xml data.
-                textWriter.WriteStartDocument();
-                textWriter.WriteStartElement("WorkQueue");
-
-                if (_wq != null)
+                try
                 {
-                    // The entries are copied under the lock, so other threads may queue and
-                    // dequeue while they are written.
-                    Entry[] items;
-                    lock (((System.Collections.ICollection)_wq).SyncRoot)
-                        items = _wq.ToArray();
+                    // Write xml data.
+                    textWriter.WriteStartDocument();
+                    textWriter.WriteStartElement("WorkQueue");
 
-                    foreach (Entry item in items)
+                    if (_wq != null)
                     {
-                        textWriter.WriteStartElement("Item");
-                        // The id attribute is only a position in this write. The reader ignores
-                        // it, and each entry is identified by its GUID.
-                        textWriter.WriteAttributeString("id", indx.ToString());
-                        indx++;
+                        // The entries are copied under the lock, so other threads may queue and
+                        // dequeue while they are written.
+                        Entry[] items;
+                        lock (((System.Collections.ICollection)_wq).SyncRoot)
+                            items = _wq.ToArray();
 
-                        textWriter.WriteStartElement("GUID");
-                        textWriter.WriteValue(item.MGuid.ToString());
+                        foreach (Entry item in items)
+                        {
+                            textWriter.WriteStartElement("Item");
+                            // The id attribute is only a position in this write. The reader ignores
+                            // it, and each entry is identified by its GUID.
+                            textWriter.WriteAttributeString("id", indx.ToString());
+                            indx++;
+
+                            textWriter.WriteStartElement("GUID");
+                            textWriter.WriteValue(item.MGuid.ToString());
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("FileName");
+                            textWriter.WriteString(item.FileName);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("MediaName");
+                            textWriter.WriteString(item.MediaName);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("FileSize");
+                            textWriter.WriteValue(item.FileSize);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("DeviceType");
+                            // Enums are stored as their integer values. Renumbering or reordering
+                            // eDeviceType, eFormatType, eQualityGroup, eStatusType, eSyncStatusType or
+                            // eConvertFlagsType changes the meaning of saved files.
+                            textWriter.WriteValue((int)item.DeviceType);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("DateAndTime");
+                            // WriteValue(DateTime) writes an xs:dateTime string, which
+                            // ReadElementContentAsDateTime parses back.
+                            textWriter.WriteValue(item.DateAndTime);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("Format");
+                            textWriter.WriteValue((int)item.FormatType);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("OutFileName");
+                            textWriter.WriteString(item.OutFileName);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("Quality");
+                            textWriter.WriteValue((int)item.Quality);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("Status");
+
+                            // If are in encoding state then write it out as new state.  So that they get picked up
+                            // again on startup.
+                            if (eStatusType.eEncoding == item.Status)
+                                textWriter.WriteValue(0);
+                            else
+                                textWriter.WriteValue((int)item.Status);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("Sync");
+                            textWriter.WriteValue((int)item.Sync);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteStartElement("Flags");
+                            textWriter.WriteValue((int)item.Flags);
+                            textWriter.WriteEndElement();
+
+                            textWriter.WriteEndElement();
+                        }
                         textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("FileName");
-                        textWriter.WriteString(item.FileName);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("MediaName");
-                        textWriter.WriteString(item.MediaName);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("FileSize");
-                        textWriter.WriteValue(item.FileSize);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("DeviceType");
-                        // Enums are stored as their integer values. Renumbering or reordering
-                        // eDeviceType, eFormatType, eQualityGroup, eStatusType, eSyncStatusType or
-                        // eConvertFlagsType changes the meaning of saved files.
-                        textWriter.WriteValue((int)item.DeviceType);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("DateAndTime");
-                        // WriteValue(DateTime) writes an xs:dateTime string, which
-                        // ReadElementContentAsDateTime parses back.
-                        textWriter.WriteValue(item.DateAndTime);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("Format");
-                        textWriter.WriteValue((int)item.FormatType);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("OutFileName");
-                        textWriter.WriteString(item.OutFileName);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("Quality");
-                        textWriter.WriteValue((int)item.Quality);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("Status");
-
-                        // If are in encoding state then write it out as new state.  So that they get picked up
-                        // again on startup.
-                        if (eStatusType.eEncoding == item.Status)
-                            textWriter.WriteValue(0);
-                        else
-                            textWriter.WriteValue((int)item.Status);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("Sync");
-                        textWriter.WriteValue((int)item.Sync);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteStartElement("Flags");
-                        textWriter.WriteValue((int)item.Flags);
-                        textWriter.WriteEndElement();
-
-                        textWriter.WriteEndElement();
+                        textWriter.WriteEndDocument();
                     }
-                    textWriter.WriteEndElement();
-                    textWriter.WriteEndDocument();
                 }
-                textWriter.Close();
+                finally
+                {
+                    // The file is closed, and so not left locked, also when a write fails.
+                    textWriter.Close();
+                }
             }
         }
 
