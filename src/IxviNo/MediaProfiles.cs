@@ -255,13 +255,13 @@ namespace IxviNo
 								// named Profile, which is the closing tag of this profile.
 								while(String.Compare(textReader.Name, "Profile") !=  0)
 								{
-								textReader.Read();
 								// A bad value only loses that one field, which keeps its default.
 								// The error is written to the console and parsing goes on.
 								try
 								{
-									// Switch on attributes of profile
-									switch(textReader.Name)
+									// Switch on attributes of profile. Only a start tag is matched: a
+									// value that does not parse leaves the reader on its end tag.
+									switch((textReader.NodeType == XmlNodeType.Element) ? textReader.Name : String.Empty)
 									{
 										case "DeviceType" :
 											profiles.DeviceType = textReader.ReadElementContentAsInt();
@@ -315,9 +315,16 @@ namespace IxviNo
 										case "VideoFormatType" :
 											profiles.VideoFormatType = textReader.ReadElementContentAsString();
 											break;
+
+										default :
+											// Each field above reads its whole element; white space,
+											// comments, end tags and unknown elements are stepped over.
+											textReader.Skip();
+											break;
 								    }
                                 }
-                                catch (Exception e)
+                                // A file that is not well-formed goes on to the built-in defaults.
+                                catch (Exception e) when (textReader.ReadState != ReadState.Error)
                                 {
                                     Console.WriteLine("Error :" + e.ToString());
                                 }
