@@ -252,6 +252,13 @@ namespace IxviNo
                                 System.Console.WriteLine("CurrPos: {0}, EndPos: {1}, Progress: {2} percent", (uint)progress.uiCurrentPos, (uint)progress.uiEndPos, percentComplete);
                             }
                         } while (progress.bBusy);
+
+                        // A session that ended without completing, because it failed or was
+                        // aborted, reports its last error rather than success.
+                        if (!progress.bCompleted)
+                        {
+                            returnStatus = (progress.uiLastError != 0) ? (int)progress.uiLastError : -1;
+                        }
                     }
 
                     // The opened session is shut down whether or not it started.

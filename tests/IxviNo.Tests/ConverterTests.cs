@@ -31,15 +31,22 @@ namespace IxviNo.Tests
         }
 
         [Fact]
-        public void AnInputThatCannotBeReadEndsInError()
+        public void AnInputThatCannotBeReadOrConvertedEndsInError()
         {
             string id = Queue(Path.Combine(_folder, "missing.avi"), eDeviceType.ePSP, eFormatType.eMPEG4, eQualityGroup.eQualityGood);
+            // ffprobe reads a subtitle file, but it has no stream that ffmpeg can convert.
+            string subtitles = Path.Combine(_folder, "subtitles.srt");
+            File.WriteAllText(subtitles, "1\n00:00:00,000 --> 00:00:02,000\nHello\n");
+            string unconverted = Queue(subtitles, eDeviceType.eZune, eFormatType.eWMV, eQualityGroup.eQualityGood);
 
             QueueStartup();
 
             Assert.Equal(eStatusType.eError, WaitForEnd(id));
             Assert.Equal(0, _transcoder.get_QueueFileSize(id));
-            Assert.Contains("failed", Assert.Single(Messages(MessageStatus.RunFailed_Complete_Error)).Message);
+            Assert.Equal(eStatusType.eError, WaitForEnd(unconverted));
+            Assert.Equal(2, Messages(MessageStatus.RunFailed_Complete_Error).Count);
+            Assert.Contains("failed", Messages(MessageStatus.RunFailed_Complete_Error)[0].Message);
+            Assert.Empty(Messages(MessageStatus.RunOK_Complete_Info));
         }
 
         [Fact]
