@@ -394,11 +394,12 @@ namespace IxviNo
                             break;
                         case ((int)SyncEvents.WaitHandles.STOP):
                             // The session is aborted even when nothing is transcoding; item is
-                            // null only before the first entry is handed out.
+                            // null only before the first entry is handed out, and stays set to
+                            // the last entry after that one has finished.
                             _LANLETRATranscoder.AbortSession();
 
                             /* Only set as stopped if I was transcoding. Might not be transcoding if someone clicked stop transcoding when queue was empty */
-                            if (item != null)
+                            if ((item != null) && (item.Status == eStatusType.eEncoding))
                             {
                                 item.Status = eStatusType.eStopped;
                             }

@@ -62,6 +62,10 @@ namespace IxviNo.Tests
 
             Assert.Equal(eStatusType.eStopped, WaitForEnd(longer));
             Assert.Equal(eStatusType.eComplete, WaitForEnd(next));
+            // A stop while nothing converts leaves the item that converted last as it is.
+            _transcoder.QueueStopOperation();
+            Thread.Sleep(1000);
+            Assert.Equal(eStatusType.eComplete, _transcoder.get_QueueStatus(next));
             string duration = Run("ffprobe", "-v error -show_entries format=duration -of csv=p=0 \"" + Path.Combine(_outFolder, "iPod_iPhone", "long_best.mp4") + "\"");
             Assert.True(double.Parse(duration, System.Globalization.CultureInfo.InvariantCulture) < 60, duration);
         }
