@@ -218,9 +218,9 @@ namespace IxviNo
         }
 
         /// <summary>
-        /// Loads profiles from MediaProfiles.xml in the application base directory. If reading or
-        /// parsing throws anywhere outside the per-field handler, the built-in defaults below are
-        /// added instead. Must run before QueryProfileTable.
+        /// Loads profiles from MediaProfiles.xml in the application base directory. If the file
+        /// cannot be read or is not well-formed, the built-in defaults below are used instead.
+        /// Must run before QueryProfileTable.
         /// </summary>
         public static void PopulateProfileTable() 
         {
