@@ -359,7 +359,7 @@ namespace IxviNo
                 /* Device:Wmp Device ,Quality: Quality_Good */
                 MediaProfiles mediaProfilesForWmp = new MediaProfiles();
                 // The stored key comes from DeviceType and QualityCategory, not from the variable
-                // name. Several variable names below do not match the quality or device they hold.
+                // name.
                 mediaProfilesForWmp.DeviceType = (int)eDeviceType.eZune;
                 mediaProfilesForWmp.QualityCategory = (int)eQualityGroup.eQualityGood;
                 mediaProfilesForWmp.VideoProfile = 3;
@@ -379,17 +379,37 @@ namespace IxviNo
                 profileTable.Add(key,mediaProfilesForWmp);
 
                 /* Device:Wmp Device ,Quality: Quality_Better */
+                MediaProfiles mediaProfilesForWmpBetter = new MediaProfiles();
+                key = string.Empty;
+                mediaProfilesForWmpBetter.DeviceType = (int)eDeviceType.eZune;
+                mediaProfilesForWmpBetter.QualityCategory = (int)eQualityGroup.eQualityBetter;
+                mediaProfilesForWmpBetter.VideoProfile = 4;
+                mediaProfilesForWmpBetter.VideoResolutionX = 480;
+                mediaProfilesForWmpBetter.VideoResolutionY = 272;
+                mediaProfilesForWmpBetter.AudioBitRate = 96000;
+                mediaProfilesForWmpBetter.AudioChannels = 2;
+                mediaProfilesForWmpBetter.VideoBitRate = 750000;
+                mediaProfilesForWmpBetter.VideoFrameRate = 30;
+                mediaProfilesForWmpBetter.MediaFileExtn = ".wmv";
+                mediaProfilesForWmpBetter.MuxFormatType = "asf";
+                mediaProfilesForWmpBetter.AudioFormatType = "wma";
+                mediaProfilesForWmpBetter.VideoFormatType = "wmv9";
+
+                key = mediaProfilesForWmpBetter.DeviceType + "," + mediaProfilesForWmpBetter.QualityCategory;
+                profileTable.Add(key,mediaProfilesForWmpBetter);
+
+
+                /* Device:Wmp Device ,Quality: Quality_Best */
                 MediaProfiles mediaProfilesForWmpBest = new MediaProfiles();
-                // QualityCategory is eQualityBetter even though the variable is named Best.
                 key = string.Empty;
                 mediaProfilesForWmpBest.DeviceType = (int)eDeviceType.eZune;
-                mediaProfilesForWmpBest.QualityCategory = (int)eQualityGroup.eQualityBetter;
+                mediaProfilesForWmpBest.QualityCategory = (int)eQualityGroup.eQualityBest;
                 mediaProfilesForWmpBest.VideoProfile = 4;
                 mediaProfilesForWmpBest.VideoResolutionX = 480;
                 mediaProfilesForWmpBest.VideoResolutionY = 272;
                 mediaProfilesForWmpBest.AudioBitRate = 96000;
                 mediaProfilesForWmpBest.AudioChannels = 2;
-                mediaProfilesForWmpBest.VideoBitRate = 750000;
+                mediaProfilesForWmpBest.VideoBitRate = 900000;
                 mediaProfilesForWmpBest.VideoFrameRate = 30;
                 mediaProfilesForWmpBest.MediaFileExtn = ".wmv";
                 mediaProfilesForWmpBest.MuxFormatType = "asf";
@@ -398,27 +418,6 @@ namespace IxviNo
 
                 key = mediaProfilesForWmpBest.DeviceType + "," + mediaProfilesForWmpBest.QualityCategory;
                 profileTable.Add(key,mediaProfilesForWmpBest);
-
-
-                /* Device:Wmp Device ,Quality: Quality_Best */
-                MediaProfiles mediaProfilesForWmpGood = new MediaProfiles();
-                key = string.Empty;
-                mediaProfilesForWmpGood.DeviceType = (int)eDeviceType.eZune;
-                mediaProfilesForWmpGood.QualityCategory = (int)eQualityGroup.eQualityBest;
-                mediaProfilesForWmpGood.VideoProfile = 4;
-                mediaProfilesForWmpGood.VideoResolutionX = 480;
-                mediaProfilesForWmpGood.VideoResolutionY = 272;
-                mediaProfilesForWmpGood.AudioBitRate = 96000;
-                mediaProfilesForWmpGood.AudioChannels = 2;
-                mediaProfilesForWmpGood.VideoBitRate = 900000;
-                mediaProfilesForWmpGood.VideoFrameRate = 30;
-                mediaProfilesForWmpGood.MediaFileExtn = ".wmv";
-                mediaProfilesForWmpGood.MuxFormatType = "asf";
-                mediaProfilesForWmpGood.AudioFormatType = "wma";
-                mediaProfilesForWmpGood.VideoFormatType = "wmv9";
-
-                key = mediaProfilesForWmpGood.DeviceType + "," + mediaProfilesForWmpGood.QualityCategory;
-                profileTable.Add(key,mediaProfilesForWmpGood);
 
                 /* Device:iPod Device ,Quality: Quality_Good */
                 MediaProfiles mediaProfilesForiPod = new MediaProfiles();
@@ -441,17 +440,36 @@ namespace IxviNo
                 profileTable.Add(key,mediaProfilesForiPod);
 
                 /* Device:iPod Device ,Quality: Quality_Better */
-                MediaProfiles mediaProfilesForiPodBest = new MediaProfiles();
+                MediaProfiles mediaProfilesForiPodBetter = new MediaProfiles();
                 // VideoProfile is not set here, so it stays 0 from the constructor. The same holds
                 // for the other iPod and PSP entries below, except iPod Good.
                 key = string.Empty;
+                mediaProfilesForiPodBetter.DeviceType = (int)eDeviceType.eiPodiPhone;
+                mediaProfilesForiPodBetter.QualityCategory = (int)eQualityGroup.eQualityBetter;
+                mediaProfilesForiPodBetter.VideoResolutionX = 640;
+                mediaProfilesForiPodBetter.VideoResolutionY = 480;
+                mediaProfilesForiPodBetter.AudioBitRate = 96000;
+                mediaProfilesForiPodBetter.AudioChannels = 2;
+                mediaProfilesForiPodBetter.VideoBitRate = 1800000;
+                mediaProfilesForiPodBetter.VideoFrameRate = 30;
+                mediaProfilesForiPodBetter.MediaFileExtn = ".mp4";
+                mediaProfilesForiPodBetter.MuxFormatType = "mp4";
+                mediaProfilesForiPodBetter.VideoFormatType = "h264";
+                mediaProfilesForiPodBetter.AudioFormatType = "aac";
+
+                key = mediaProfilesForiPodBetter.DeviceType + "," + mediaProfilesForiPodBetter.QualityCategory;
+                profileTable.Add(key,mediaProfilesForiPodBetter);
+
+                /* Device:iPod Device ,Quality: iPod_h264_Quality_Best */
+                MediaProfiles mediaProfilesForiPodBest = new MediaProfiles();
+                key = string.Empty;
                 mediaProfilesForiPodBest.DeviceType = (int)eDeviceType.eiPodiPhone;
-                mediaProfilesForiPodBest.QualityCategory = (int)eQualityGroup.eQualityBetter;
+                mediaProfilesForiPodBest.QualityCategory = (int)eQualityGroup.eQualityBest;
                 mediaProfilesForiPodBest.VideoResolutionX = 640;
                 mediaProfilesForiPodBest.VideoResolutionY = 480;
-                mediaProfilesForiPodBest.AudioBitRate = 96000;
+                mediaProfilesForiPodBest.AudioBitRate = 128000;
                 mediaProfilesForiPodBest.AudioChannels = 2;
-                mediaProfilesForiPodBest.VideoBitRate = 1800000;
+                mediaProfilesForiPodBest.VideoBitRate = 2500000;
                 mediaProfilesForiPodBest.VideoFrameRate = 30;
                 mediaProfilesForiPodBest.MediaFileExtn = ".mp4";
                 mediaProfilesForiPodBest.MuxFormatType = "mp4";
@@ -460,25 +478,6 @@ namespace IxviNo
 
                 key = mediaProfilesForiPodBest.DeviceType + "," + mediaProfilesForiPodBest.QualityCategory;
                 profileTable.Add(key,mediaProfilesForiPodBest);
-
-                /* Device:iPod Device ,Quality: iPod_h264_Quality_Best */
-                MediaProfiles mediaProfilesForiPodGood = new MediaProfiles();
-                key = string.Empty;
-                mediaProfilesForiPodGood.DeviceType = (int)eDeviceType.eiPodiPhone;
-                mediaProfilesForiPodGood.QualityCategory = (int)eQualityGroup.eQualityBest;
-                mediaProfilesForiPodGood.VideoResolutionX = 640;
-                mediaProfilesForiPodGood.VideoResolutionY = 480;
-                mediaProfilesForiPodGood.AudioBitRate = 128000;
-                mediaProfilesForiPodGood.AudioChannels = 2;
-                mediaProfilesForiPodGood.VideoBitRate = 2500000;
-                mediaProfilesForiPodGood.VideoFrameRate = 30;
-                mediaProfilesForiPodGood.MediaFileExtn = ".mp4";
-                mediaProfilesForiPodGood.MuxFormatType = "mp4";
-                mediaProfilesForiPodGood.VideoFormatType = "h264";
-                mediaProfilesForiPodGood.AudioFormatType = "aac";
-
-                key = mediaProfilesForiPodGood.DeviceType + "," + mediaProfilesForiPodGood.QualityCategory;
-                profileTable.Add(key,mediaProfilesForiPodGood);
 
                 /* Device:PSP Device ,Quality: Quality_Good */
                 MediaProfiles mediaProfilesForPSP = new MediaProfiles();
@@ -500,15 +499,34 @@ namespace IxviNo
                 profileTable.Add(key,mediaProfilesForPSP);
 
                 /* Device:PSP Device ,Quality: Quality_Better */
+                MediaProfiles mediaProfilesForPSPBetter = new MediaProfiles();
+                key = string.Empty;
+                mediaProfilesForPSPBetter.DeviceType = (int)eDeviceType.ePSP;
+                mediaProfilesForPSPBetter.QualityCategory = (int)eQualityGroup.eQualityBetter;
+                mediaProfilesForPSPBetter.VideoResolutionX = 320;
+                mediaProfilesForPSPBetter.VideoResolutionY = 240;
+                mediaProfilesForPSPBetter.AudioBitRate = 128000;
+                mediaProfilesForPSPBetter.AudioChannels = 2;
+                mediaProfilesForPSPBetter.VideoBitRate = 1200000;
+                mediaProfilesForPSPBetter.VideoFrameRate = 30;
+                mediaProfilesForPSPBetter.MediaFileExtn = ".mp4";
+                mediaProfilesForPSPBetter.MuxFormatType = "mp4";
+                mediaProfilesForPSPBetter.AudioFormatType = "mp3";
+                mediaProfilesForPSPBetter.VideoFormatType = "mpv4";
+
+                key = mediaProfilesForPSPBetter.DeviceType + "," + mediaProfilesForPSPBetter.QualityCategory;
+                profileTable.Add(key,mediaProfilesForPSPBetter);
+
+                /* Device:PSP Device ,Quality: Quality_Best */
                 MediaProfiles mediaProfilesForPSPBest = new MediaProfiles();
                 key = string.Empty;
                 mediaProfilesForPSPBest.DeviceType = (int)eDeviceType.ePSP;
-                mediaProfilesForPSPBest.QualityCategory = (int)eQualityGroup.eQualityBetter;
-                mediaProfilesForPSPBest.VideoResolutionX = 320;
-                mediaProfilesForPSPBest.VideoResolutionY = 240;
+                mediaProfilesForPSPBest.QualityCategory = (int)eQualityGroup.eQualityBest;
+                mediaProfilesForPSPBest.VideoResolutionX = 368;
+                mediaProfilesForPSPBest.VideoResolutionY = 208;
                 mediaProfilesForPSPBest.AudioBitRate = 128000;
                 mediaProfilesForPSPBest.AudioChannels = 2;
-                mediaProfilesForPSPBest.VideoBitRate = 1200000;
+                mediaProfilesForPSPBest.VideoBitRate = 1400000;
                 mediaProfilesForPSPBest.VideoFrameRate = 30;
                 mediaProfilesForPSPBest.MediaFileExtn = ".mp4";
                 mediaProfilesForPSPBest.MuxFormatType = "mp4";
@@ -518,87 +536,10 @@ namespace IxviNo
                 key = mediaProfilesForPSPBest.DeviceType + "," + mediaProfilesForPSPBest.QualityCategory;
                 profileTable.Add(key,mediaProfilesForPSPBest);
 
-                /* Device:PSP Device ,Quality: Quality_Best */
-                MediaProfiles mediaProfilesForPSPGood = new MediaProfiles();
-                key = string.Empty;
-                mediaProfilesForPSPGood.DeviceType = (int)eDeviceType.ePSP;
-                mediaProfilesForPSPGood.QualityCategory = (int)eQualityGroup.eQualityBest;
-                mediaProfilesForPSPGood.VideoResolutionX = 368;
-                mediaProfilesForPSPGood.VideoResolutionY = 208;
-                mediaProfilesForPSPGood.AudioBitRate = 128000;
-                mediaProfilesForPSPGood.AudioChannels = 2;
-                mediaProfilesForPSPGood.VideoBitRate = 1400000;
-                mediaProfilesForPSPGood.VideoFrameRate = 30;
-                mediaProfilesForPSPGood.MediaFileExtn = ".mp4";
-                mediaProfilesForPSPGood.MuxFormatType = "mp4";
-                mediaProfilesForPSPGood.AudioFormatType = "mp3";
-                mediaProfilesForPSPGood.VideoFormatType = "mpv4";
-
-                key = mediaProfilesForPSPGood.DeviceType + "," + mediaProfilesForPSPGood.QualityCategory;
-                profileTable.Add(key,mediaProfilesForPSPGood);
-
                 /* Device:TV Archive ,Quality: Quality_Good */
-                MediaProfiles mediaProfilesForGigaBeat = new MediaProfiles();
-                key = string.Empty;
-                mediaProfilesForGigaBeat.DeviceType = (int)eDeviceType.eTVArchive;
-                mediaProfilesForGigaBeat.QualityCategory = (int)eQualityGroup.eQualityGood;
-                mediaProfilesForGigaBeat.VideoResolutionX = 640;
-                mediaProfilesForGigaBeat.VideoResolutionY = 480;
-                mediaProfilesForGigaBeat.AudioBitRate = 190000;
-                mediaProfilesForGigaBeat.AudioChannels = 2;
-                mediaProfilesForGigaBeat.VideoBitRate = 3200000;
-                mediaProfilesForGigaBeat.VideoFrameRate = 30;
-                mediaProfilesForGigaBeat.MediaFileExtn = ".wmv";
-                mediaProfilesForGigaBeat.MuxFormatType = "asf";
-                mediaProfilesForGigaBeat.AudioFormatType = "wma";
-                mediaProfilesForGigaBeat.VideoFormatType = "wmv9";
-
-                key = mediaProfilesForGigaBeat.DeviceType + "," + mediaProfilesForGigaBeat.QualityCategory;
-                profileTable.Add(key,mediaProfilesForGigaBeat);
-
-                /* Device:TV Archive ,Quality: Quality_Better */
-                MediaProfiles mediaProfilesForGigaBeatBest = new MediaProfiles();
-                key = string.Empty;
-                mediaProfilesForGigaBeatBest.DeviceType = (int)eDeviceType.eTVArchive;
-                mediaProfilesForGigaBeatBest.QualityCategory = (int)eQualityGroup.eQualityBetter;
-                mediaProfilesForGigaBeatBest.VideoResolutionX = 640;
-                mediaProfilesForGigaBeatBest.VideoResolutionY = 480;
-                mediaProfilesForGigaBeatBest.AudioBitRate = 190000;
-                mediaProfilesForGigaBeatBest.AudioChannels = 2;
-                mediaProfilesForGigaBeatBest.VideoBitRate = 3600000;
-                mediaProfilesForGigaBeatBest.VideoFrameRate = 30;
-                mediaProfilesForGigaBeatBest.MediaFileExtn = ".wmv";
-                mediaProfilesForGigaBeatBest.MuxFormatType = "asf";
-                mediaProfilesForGigaBeatBest.AudioFormatType = "wma";
-                mediaProfilesForGigaBeatBest.VideoFormatType = "wmv9";
-
-                key = mediaProfilesForGigaBeatBest.DeviceType + "," + mediaProfilesForGigaBeatBest.QualityCategory;
-                profileTable.Add(key,mediaProfilesForGigaBeatBest);
-
-
-                /* Device:TV Archive ,Quality: Quality_Best */
-                MediaProfiles mediaProfilesForGigaBeatGood = new MediaProfiles();
-                key = string.Empty;
-                mediaProfilesForGigaBeatGood.DeviceType = (int)eDeviceType.eTVArchive;
-                mediaProfilesForGigaBeatGood.QualityCategory = (int)eQualityGroup.eQualityBest;
-                mediaProfilesForGigaBeatGood.VideoResolutionX = 640;
-                mediaProfilesForGigaBeatGood.VideoResolutionY = 480;
-                mediaProfilesForGigaBeatGood.AudioBitRate = 190000;
-                mediaProfilesForGigaBeatGood.AudioChannels = 2;
-                mediaProfilesForGigaBeatGood.VideoBitRate = 4000000;
-                mediaProfilesForGigaBeatGood.VideoFrameRate = 30;
-                mediaProfilesForGigaBeatGood.MediaFileExtn = ".wmv";
-                mediaProfilesForGigaBeatGood.MuxFormatType = "asf";
-                mediaProfilesForGigaBeatGood.AudioFormatType = "wma";
-                mediaProfilesForGigaBeatGood.VideoFormatType = "wmv9";
-
-                key = mediaProfilesForGigaBeatGood.DeviceType + "," + mediaProfilesForGigaBeatGood.QualityCategory;
-                profileTable.Add(key,mediaProfilesForGigaBeatGood);
-
-                /* Device:Laptop ,Quality: Quality_Good */
                 MediaProfiles mediaProfilesForTVArchive = new MediaProfiles();
                 key = string.Empty;
-                mediaProfilesForTVArchive.DeviceType = (int)eDeviceType.eLaptop;
+                mediaProfilesForTVArchive.DeviceType = (int)eDeviceType.eTVArchive;
                 mediaProfilesForTVArchive.QualityCategory = (int)eQualityGroup.eQualityGood;
                 mediaProfilesForTVArchive.VideoResolutionX = 640;
                 mediaProfilesForTVArchive.VideoResolutionY = 480;
@@ -614,16 +555,36 @@ namespace IxviNo
                 key = mediaProfilesForTVArchive.DeviceType + "," + mediaProfilesForTVArchive.QualityCategory;
                 profileTable.Add(key,mediaProfilesForTVArchive);
 
-                /* Device:Laptop ,Quality: Quality_Better */
+                /* Device:TV Archive ,Quality: Quality_Better */
+                MediaProfiles mediaProfilesForTVArchiveBetter = new MediaProfiles();
+                key = string.Empty;
+                mediaProfilesForTVArchiveBetter.DeviceType = (int)eDeviceType.eTVArchive;
+                mediaProfilesForTVArchiveBetter.QualityCategory = (int)eQualityGroup.eQualityBetter;
+                mediaProfilesForTVArchiveBetter.VideoResolutionX = 640;
+                mediaProfilesForTVArchiveBetter.VideoResolutionY = 480;
+                mediaProfilesForTVArchiveBetter.AudioBitRate = 190000;
+                mediaProfilesForTVArchiveBetter.AudioChannels = 2;
+                mediaProfilesForTVArchiveBetter.VideoBitRate = 3600000;
+                mediaProfilesForTVArchiveBetter.VideoFrameRate = 30;
+                mediaProfilesForTVArchiveBetter.MediaFileExtn = ".wmv";
+                mediaProfilesForTVArchiveBetter.MuxFormatType = "asf";
+                mediaProfilesForTVArchiveBetter.AudioFormatType = "wma";
+                mediaProfilesForTVArchiveBetter.VideoFormatType = "wmv9";
+
+                key = mediaProfilesForTVArchiveBetter.DeviceType + "," + mediaProfilesForTVArchiveBetter.QualityCategory;
+                profileTable.Add(key,mediaProfilesForTVArchiveBetter);
+
+
+                /* Device:TV Archive ,Quality: Quality_Best */
                 MediaProfiles mediaProfilesForTVArchiveBest = new MediaProfiles();
                 key = string.Empty;
-                mediaProfilesForTVArchiveBest.DeviceType = (int)eDeviceType.eLaptop;
-                mediaProfilesForTVArchiveBest.QualityCategory = (int)eQualityGroup.eQualityBetter;
+                mediaProfilesForTVArchiveBest.DeviceType = (int)eDeviceType.eTVArchive;
+                mediaProfilesForTVArchiveBest.QualityCategory = (int)eQualityGroup.eQualityBest;
                 mediaProfilesForTVArchiveBest.VideoResolutionX = 640;
                 mediaProfilesForTVArchiveBest.VideoResolutionY = 480;
                 mediaProfilesForTVArchiveBest.AudioBitRate = 190000;
                 mediaProfilesForTVArchiveBest.AudioChannels = 2;
-                mediaProfilesForTVArchiveBest.VideoBitRate = 3600000;
+                mediaProfilesForTVArchiveBest.VideoBitRate = 4000000;
                 mediaProfilesForTVArchiveBest.VideoFrameRate = 30;
                 mediaProfilesForTVArchiveBest.MediaFileExtn = ".wmv";
                 mediaProfilesForTVArchiveBest.MuxFormatType = "asf";
@@ -633,25 +594,63 @@ namespace IxviNo
                 key = mediaProfilesForTVArchiveBest.DeviceType + "," + mediaProfilesForTVArchiveBest.QualityCategory;
                 profileTable.Add(key,mediaProfilesForTVArchiveBest);
 
+                /* Device:Laptop ,Quality: Quality_Good */
+                MediaProfiles mediaProfilesForLaptop = new MediaProfiles();
+                key = string.Empty;
+                mediaProfilesForLaptop.DeviceType = (int)eDeviceType.eLaptop;
+                mediaProfilesForLaptop.QualityCategory = (int)eQualityGroup.eQualityGood;
+                mediaProfilesForLaptop.VideoResolutionX = 640;
+                mediaProfilesForLaptop.VideoResolutionY = 480;
+                mediaProfilesForLaptop.AudioBitRate = 190000;
+                mediaProfilesForLaptop.AudioChannels = 2;
+                mediaProfilesForLaptop.VideoBitRate = 3200000;
+                mediaProfilesForLaptop.VideoFrameRate = 30;
+                mediaProfilesForLaptop.MediaFileExtn = ".wmv";
+                mediaProfilesForLaptop.MuxFormatType = "asf";
+                mediaProfilesForLaptop.AudioFormatType = "wma";
+                mediaProfilesForLaptop.VideoFormatType = "wmv9";
+
+                key = mediaProfilesForLaptop.DeviceType + "," + mediaProfilesForLaptop.QualityCategory;
+                profileTable.Add(key,mediaProfilesForLaptop);
+
+                /* Device:Laptop ,Quality: Quality_Better */
+                MediaProfiles mediaProfilesForLaptopBetter = new MediaProfiles();
+                key = string.Empty;
+                mediaProfilesForLaptopBetter.DeviceType = (int)eDeviceType.eLaptop;
+                mediaProfilesForLaptopBetter.QualityCategory = (int)eQualityGroup.eQualityBetter;
+                mediaProfilesForLaptopBetter.VideoResolutionX = 640;
+                mediaProfilesForLaptopBetter.VideoResolutionY = 480;
+                mediaProfilesForLaptopBetter.AudioBitRate = 190000;
+                mediaProfilesForLaptopBetter.AudioChannels = 2;
+                mediaProfilesForLaptopBetter.VideoBitRate = 3600000;
+                mediaProfilesForLaptopBetter.VideoFrameRate = 30;
+                mediaProfilesForLaptopBetter.MediaFileExtn = ".wmv";
+                mediaProfilesForLaptopBetter.MuxFormatType = "asf";
+                mediaProfilesForLaptopBetter.AudioFormatType = "wma";
+                mediaProfilesForLaptopBetter.VideoFormatType = "wmv9";
+
+                key = mediaProfilesForLaptopBetter.DeviceType + "," + mediaProfilesForLaptopBetter.QualityCategory;
+                profileTable.Add(key,mediaProfilesForLaptopBetter);
+
 
                 /* Device:Laptop ,Quality: Quality_Best */
-                MediaProfiles mediaProfilesForTVArchiveGood = new MediaProfiles();
+                MediaProfiles mediaProfilesForLaptopBest = new MediaProfiles();
                 key = string.Empty;
-                mediaProfilesForTVArchiveGood.DeviceType = (int)eDeviceType.eLaptop;
-                mediaProfilesForTVArchiveGood.QualityCategory = (int)eQualityGroup.eQualityBest;
-                mediaProfilesForTVArchiveGood.VideoResolutionX = 640;
-                mediaProfilesForTVArchiveGood.VideoResolutionY = 480;
-                mediaProfilesForTVArchiveGood.AudioBitRate = 190000;
-                mediaProfilesForTVArchiveGood.AudioChannels = 2;
-                mediaProfilesForTVArchiveGood.VideoBitRate = 4000000;
-                mediaProfilesForTVArchiveGood.VideoFrameRate = 30;
-                mediaProfilesForTVArchiveGood.MediaFileExtn = ".wmv";
-                mediaProfilesForTVArchiveGood.MuxFormatType = "asf";
-                mediaProfilesForTVArchiveGood.AudioFormatType = "wma";
-                mediaProfilesForTVArchiveGood.VideoFormatType = "wmv9";
+                mediaProfilesForLaptopBest.DeviceType = (int)eDeviceType.eLaptop;
+                mediaProfilesForLaptopBest.QualityCategory = (int)eQualityGroup.eQualityBest;
+                mediaProfilesForLaptopBest.VideoResolutionX = 640;
+                mediaProfilesForLaptopBest.VideoResolutionY = 480;
+                mediaProfilesForLaptopBest.AudioBitRate = 190000;
+                mediaProfilesForLaptopBest.AudioChannels = 2;
+                mediaProfilesForLaptopBest.VideoBitRate = 4000000;
+                mediaProfilesForLaptopBest.VideoFrameRate = 30;
+                mediaProfilesForLaptopBest.MediaFileExtn = ".wmv";
+                mediaProfilesForLaptopBest.MuxFormatType = "asf";
+                mediaProfilesForLaptopBest.AudioFormatType = "wma";
+                mediaProfilesForLaptopBest.VideoFormatType = "wmv9";
 
-                key = mediaProfilesForTVArchiveGood.DeviceType + "," + mediaProfilesForTVArchiveGood.QualityCategory;
-                profileTable.Add(key,mediaProfilesForTVArchiveGood);
+                key = mediaProfilesForLaptopBest.DeviceType + "," + mediaProfilesForLaptopBest.QualityCategory;
+                profileTable.Add(key,mediaProfilesForLaptopBest);
 				// This is reached only if every Add above succeeded.
 				profileTablePopulated = true;
             }
