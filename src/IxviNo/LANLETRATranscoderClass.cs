@@ -154,7 +154,6 @@ namespace IxviNo
             if (_queueEntry != null)
             {
                 LANLETRA_TranscodeConfig config = new LANLETRA_TranscodeConfig();
-                config = new LANLETRA_TranscodeConfig();
                 _queueEntry.OutFileName = GetOutputFileName(ref config);
 
                 if (MediaProfiles.profileTablePopulated)
@@ -249,7 +248,7 @@ namespace IxviNo
                                     percentComplete = 100;
                                 }
                                 _wq.SetConvertProgress(_queueEntry.MGuid.ToString(), percentComplete);
-                                System.Console.WriteLine("CurrPos: {0}, EndPos: {1}, Progress: {2} percent", (uint)progress.uiCurrentPos, (uint)progress.uiEndPos, percentComplete);
+                                System.Console.WriteLine("CurrPos: {0}, EndPos: {1}, Progress: {2} percent", progress.uiCurrentPos, progress.uiEndPos, percentComplete);
                             }
                         } while (progress.bBusy);
 
@@ -416,7 +415,7 @@ namespace IxviNo
                                 }
                                 else
                                 {
-                                    _wq.SetFileSize(item.MGuid.ToString(), (long)0);
+                                    _wq.SetFileSize(item.MGuid.ToString(), 0);
                                 }
                                 // The queue's status is updated before the next pending item is
                                 // started, so the finished entry's result is stored before

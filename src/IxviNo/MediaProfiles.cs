@@ -674,7 +674,7 @@ namespace IxviNo
             // Must build the key in exactly the same format as PopulateProfileTable, for example
             // "2,75".
             string key = deviceType + "," + quality;
-            MediaProfiles mediaProfiles = new MediaProfiles();
+            MediaProfiles mediaProfiles;
             if(profileTable.ContainsKey(key))
             {
                 mediaProfiles = profileTable[key] as MediaProfiles;

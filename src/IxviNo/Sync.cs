@@ -144,7 +144,7 @@ namespace IxviNo
                     // Copy file to the first found device
                     DriveInfo DeviceInfo = (DriveInfo)DriveLetters[0];
 
-                        Console.WriteLine("Copy {0} to {1}", sourceFile, DeviceInfo.DriveLetter.ToString() + targetDir + sourceFilename);
+                        Console.WriteLine("Copy {0} to {1}", sourceFile, DeviceInfo.DriveLetter + targetDir + sourceFilename);
 
                         FileInfo  source =  new FileInfo(sourceFile);
 
@@ -158,7 +158,7 @@ namespace IxviNo
                         else
                         {   
                             FileInfo  sourceFI = new FileInfo(sourceFile);
-                            FileInfo  destFI = new FileInfo(DeviceInfo.DriveLetter.ToString() + targetDir + sourceFilename);
+                            FileInfo  destFI = new FileInfo(DeviceInfo.DriveLetter + targetDir + sourceFilename);
                         
                             // Syncing is set before the copy, and Complete only after CopyFile
                             // returns.

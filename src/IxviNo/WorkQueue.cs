@@ -172,7 +172,7 @@ namespace IxviNo
         {
             string ID;
             lock (((System.Collections.ICollection)_wq).SyncRoot)
-                ID = ((Entry)_wq.ElementAt(index)).MGuid.ToString();
+                ID = _wq.ElementAt(index).MGuid.ToString();
             return ID;
         }
 
