@@ -202,9 +202,9 @@ namespace IxviNo
                     returnStatus = _LANLETRATranscoder.OpenSession();
                 }
 
-                // Status 0x8001 is excluded from the DirectShow retry, so it reaches ThreadRun
+                // eHR_PBDA_CONTENT is excluded from the DirectShow retry, so it reaches ThreadRun
                 // unchanged and is recorded there as eError_PBDA instead of a plain eError.
-                if ((returnStatus != 0) && (returnStatus != 0x8001))
+                if ((returnStatus != 0) && (returnStatus != (int)eHResult.eHR_PBDA_CONTENT))
                 {
                     config.pszEngine = "DirectShow";
                     returnStatus = _LANLETRATranscoder.SetTranscodeConfig(config);
@@ -297,7 +297,7 @@ namespace IxviNo
                         {
                             _queueEntry.Status = eStatusType.eComplete;
                         }
-                        else if (ret == 0x8001)
+                        else if (ret == (int)eHResult.eHR_PBDA_CONTENT)
                         {
                             _queueEntry.Status = eStatusType.eError_PBDA;
                         }

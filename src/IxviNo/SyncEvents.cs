@@ -52,11 +52,11 @@ namespace IxviNo
             _eventArray = new WaitHandle[5];
             // With WaitHandle.WaitAny the lowest signalled index is returned, so exit wins over
             // new items, pause, finish and stop.
-            _eventArray[0] = _exitThreadEvent;
-            _eventArray[1] = _newItemEvent;
-            _eventArray[2] = _pauseThreadEvent;
-            _eventArray[3] = _transcodeFinishEvent;
-            _eventArray[4] = _transcodeStopEvent;
+            _eventArray[(int)WaitHandles.EXIT] = _exitThreadEvent;
+            _eventArray[(int)WaitHandles.NEWITEM] = _newItemEvent;
+            _eventArray[(int)WaitHandles.PAUSE] = _pauseThreadEvent;
+            _eventArray[(int)WaitHandles.FINISH] = _transcodeFinishEvent;
+            _eventArray[(int)WaitHandles.STOP] = _transcodeStopEvent;
         }
 
         public EventWaitHandle NewItemEvent { get { return _newItemEvent; } }

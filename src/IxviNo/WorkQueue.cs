@@ -455,7 +455,7 @@ namespace IxviNo
                             // If are in encoding state then write it out as new state.  So that they get picked up
                             // again on startup.
                             if (eStatusType.eEncoding == item.Status)
-                                textWriter.WriteValue(0);
+                                textWriter.WriteValue((int)eStatusType.ePending);
                             else
                                 textWriter.WriteValue((int)item.Status);
                             textWriter.WriteEndElement();
