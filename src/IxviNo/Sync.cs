@@ -157,7 +157,6 @@ namespace IxviNo
                         }
                         else
                         {   
-                            FileInfo  sourceFI = new FileInfo(sourceFile);
                             FileInfo  destFI = new FileInfo(DeviceInfo.DriveLetter + targetDir + sourceFilename);
                         
                             // Syncing is set before the copy, and Complete only after CopyFile
@@ -165,7 +164,7 @@ namespace IxviNo
                             _wq.SetSyncStatus(_guidID, eSyncStatusType.eSyncSyncing);
 
                             // Copy file
-                            FileRoutines.CopyFile(_guidID, sourceFI, destFI, CopyFileOptions.All, 
+                            FileRoutines.CopyFile(_guidID, source, destFI, CopyFileOptions.All, 
                                 new CopyFileCallback(SyncCallback));
 
                             _wq.SetSyncStatus(_guidID, eSyncStatusType.eSyncComplete);
